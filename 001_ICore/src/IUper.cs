@@ -37,7 +37,7 @@ namespace ICore
                 return false;
             }
             url = IChecking.UnEscape(url);
-            string image = url.Substring(url.IndexOf("travelsite.example") + 8);
+            string image = url.Substring(url.IndexOf("travelsite.example") + 18);
             string fl = HttpContext.Current.Server.MapPath(image.Substring(0, image.LastIndexOf("/")));
             if (!System.IO.Directory.Exists(fl))
             {

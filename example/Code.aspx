@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<% new ICore.IRandomCode().GetValidateCode(); %>
