@@ -53,7 +53,7 @@ class TdsSession(TcpClient client, string connString)
                         case 0x06: Done(0xFD, 0x0020, 0, 0); break;
                         default: return;
                     }
-                    Send(0x04);
+                    Send();
                 }
             }
             catch (IOException) { }
@@ -84,7 +84,7 @@ class TdsSession(TcpClient client, string connString)
         return true;
     }
 
-    void Send(byte type)
+    void Send()
     {
         byte[] data = reply.ToArray();
         reply.SetLength(0);
@@ -93,7 +93,7 @@ class TdsSession(TcpClient client, string connString)
         {
             int n = Math.Min(PacketSize - 8, data.Length - offset);
             bool last = offset + n == data.Length;
-            net.Write(new byte[] { type, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id++, 0 });
+            net.Write(new byte[] { 0x04, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id++, 0 });
             net.Write(data, offset, n);
             offset += n;
         } while (offset < data.Length);
