@@ -34,6 +34,6 @@ app.MapGet("/Filedel.aspx", (HttpRequest request) =>
     return "1";
 });
 
-app.MapGet("/{**path}", (string path) => File.Exists(Stored(path)) ? Results.File(Stored(path)) : Results.NotFound());
+app.MapGet("/{**path}", (string path) => File.Exists(path = Stored(path)) ? Results.File(path) : Results.NotFound());
 
 app.Run();

@@ -48,7 +48,7 @@ class TdsSession(TcpClient client, string connString)
                     {
                         case 0x12: PreLogin(); break;
                         case 0x10: LoginAck(); break;
-                        case 0x01: Execute(Encoding.Unicode.GetString(body, AllHeaders(body), body.Length - AllHeaders(body)), null, false); break;
+                        case 0x01: Execute(Encoding.Unicode.GetString(body[AllHeaders(body)..]), null, false); break;
                         case 0x03: Rpc(body); break;
                         case 0x06: Done(0xFD, 0x0020, 0, 0); break;
                         default: return;
@@ -255,9 +255,8 @@ class TdsSession(TcpClient client, string connString)
             rows.Add(row);
         }
         var kinds = new char[reader.FieldCount];
-        var meta = new MemoryStream();
-        meta.WriteByte(0x81);
-        meta.Write(BitConverter.GetBytes((ushort)kinds.Length));
+        reply.WriteByte(0x81);
+        reply.Write(BitConverter.GetBytes((ushort)kinds.Length));
         for (int i = 0; i < kinds.Length; i++)
         {
             var present = rows.Select(r => r[i]).Where(v => v is not DBNull).ToList();
@@ -266,11 +265,10 @@ class TdsSession(TcpClient client, string connString)
                 : present.Any(v => v is double) ? 'F'
                 : present.Count > 0 || declared.Contains("INT") ? 'I'
                 : Regex.IsMatch(declared, "REAL|FLOA|DOUB") ? 'F' : 'S';
-            meta.Write(new byte[] { 0, 0, 0, 0, 0x01, 0x00 });
-            meta.Write(kinds[i] switch { 'I' => new byte[] { 0x26, 8 }, 'F' => new byte[] { 0x6D, 8 }, _ => [0xE7, 0xFF, 0xFF, .. Collation] });
-            meta.Write(Utf16Field(reader.GetName(i), 1));
+            reply.Write(new byte[] { 0, 0, 0, 0, 0x01, 0x00 });
+            reply.Write(kinds[i] switch { 'I' => new byte[] { 0x26, 8 }, 'F' => new byte[] { 0x6D, 8 }, _ => [0xE7, 0xFF, 0xFF, .. Collation] });
+            reply.Write(Utf16Field(reader.GetName(i), 1));
         }
-        reply.Write(meta.ToArray());
         foreach (var row in rows)
         {
             reply.WriteByte(0xD1);
