@@ -28,7 +28,7 @@ public class CheckingTests
         Assert.Equal(0, IChecking.IntParse(null));
         Assert.Equal(0, IChecking.IntParse("4x"));
         Assert.Equal(7, IChecking.IntParse(" ", 7));
-        Assert.Equal(0, IChecking.IntParse("4x", 7));
+        Assert.Equal(7, IChecking.IntParse("4x", 7));
         Assert.Equal(2.5f, IChecking.FloatParse("2.5"));
         Assert.Equal(0f, IChecking.FloatParse(""));
     }
@@ -42,6 +42,7 @@ public class CheckingTests
         Assert.Equal("&#39a&#34", IChecking.StrToHtml(" 'a\" "));
         Assert.Equal("a\nbc", IChecking.StrHtmlToEmpty("<p>a<BR><b>b</b>c</p>"));
         Assert.Equal("ab", IChecking.StrFilterScript("a<SCRIPT>alert(1)</script>b"));
+        Assert.Equal("ab", IChecking.StrFilterScript("a<script>\nalert(1)\n</script>b"));
         Assert.Equal("<p>text</p>", IChecking.StrFilterWord("<html><!-- c --><p class=MsoNormal style='x:y'><span>text</span></p></html>"));
         Assert.Equal("a b c", IChecking.StrSingleEmpty("a   b　　c"));
         Assert.Equal("hot", IChecking.StrGetLeft("hotel room", 3));

@@ -42,6 +42,9 @@ public class WebTests
         Assert.Contains("首页", html);
         Assert.Contains("&nbsp;10&nbsp;</div>", html);
 
+        PagerRequest("q=a%22%3eb&pn=2");
+        Assert.Contains("<a href=\"/list/Default.aspx?q=a%22%3eb&pn=1\">", new IPageJumper(10, 25).GetJumper());
+
         PagerRequest("");
         html = new IPageJumper(1, 10, 25).GetJumper();
         Assert.StartsWith("<div class=\"pg\">1&nbsp;<a href=\"/list/Default.aspx?pn=2\">2</a>", html);
@@ -60,7 +63,7 @@ public class WebTests
         response.Flush();
         string code = response.Cookies["rnd"].Value;
         Assert.Matches("^[2-9A-HJ-NP-Z]{4}$", code);
-        Assert.Equal("images/Jpeg", response.ContentType);
+        Assert.Equal("image/jpeg", response.ContentType);
         byte[] jpeg = body.ToArray();
         Assert.True(jpeg.Length > 100);
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpeg[0], jpeg[1] });

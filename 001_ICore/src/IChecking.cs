@@ -117,7 +117,10 @@ namespace ICore
                 return v;
             }
             int i = 0;
-            int.TryParse(s, out i);
+            if (!int.TryParse(s, out i))
+            {
+                return v;
+            }
             return i;
         }
 
@@ -258,7 +261,7 @@ namespace ICore
             {
                 return string.Empty;
             }
-            return Regex.Replace(str, @"<script.+?/script>", string.Empty, RegexOptions.IgnoreCase);
+            return Regex.Replace(str, @"<script.+?/script>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
 
         /// <summary>
@@ -382,15 +385,15 @@ namespace ICore
                 return str;
             }
             string newstr = string.Empty;
-            int nn = len / keys.Length / 2;
-            int aa = 0;
+            int nn = len / Math.Max(keys.Length, 1) / 2;
+            int aa = -1;
             int bb = 0;
             int ee = 0;
             int ff = 0;
             for (int i = 1; i < nn; i++)
             {
                 aa = str.IndexOf("<font color='#FF0000'>", aa + 1);
-                if (aa <= 0)
+                if (aa < 0)
                 {
                     break;
                 }

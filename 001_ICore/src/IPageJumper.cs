@@ -53,7 +53,7 @@ namespace ICore
                 {
                     continue;
                 }
-                url = url + flag + s + "=" + HttpContext.Current.Request.QueryString[s];
+                url = url + flag + HttpUtility.UrlEncode(s, HttpContext.Current.Request.ContentEncoding) + "=" + HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString[s], HttpContext.Current.Request.ContentEncoding);
                 if (flag == "")
                 {
                     flag = "&";

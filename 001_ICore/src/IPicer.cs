@@ -9,7 +9,9 @@ namespace ICore
 {
     public class IPicer
     {
+         [ThreadStatic]
          public static int Width;//大图宽
+         [ThreadStatic]
          public static int Height;//大图高
 
          public IPicer()
@@ -157,6 +159,8 @@ namespace ICore
 
             g.DrawString(addText, f, b, 35, 35);
 
+            f.Dispose();
+            b.Dispose();
             g.Dispose();
             image.Save(Path_sy);
             image.Dispose();
@@ -175,6 +179,7 @@ namespace ICore
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image);
             g.DrawImage(copyImage, new System.Drawing.Rectangle(image.Width - copyImage.Width, image.Height - copyImage.Height, copyImage.Width, copyImage.Height), 0, 0, copyImage.Width, copyImage.Height, System.Drawing.GraphicsUnit.Pixel);
             g.Dispose();
+            copyImage.Dispose();
             image.Save(Path_syp);
             image.Dispose();
         }

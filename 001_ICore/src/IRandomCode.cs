@@ -53,9 +53,12 @@ namespace ICore
 
             HttpContext.Current.Response.ClearContent();
 
-            HttpContext.Current.Response.ContentType = "images/Jpeg";
+            HttpContext.Current.Response.ContentType = "image/jpeg";
             HttpContext.Current.Response.BinaryWrite(ms.ToArray());
             g.Dispose();
+            f.Dispose();
+            s.Dispose();
+            ms.Dispose();
             Img.Dispose();
 
             HttpContext.Current.Response.End();

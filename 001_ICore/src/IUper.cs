@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using System.Net;
 using System.Web;
@@ -132,7 +133,7 @@ namespace ICore
             }
 
             //能上传文件类型
-            if (extPat.ToLower().IndexOf(ext.ToLower().Substring(1)) < 0)
+            if (!Regex.IsMatch(extPat, @"\b" + Regex.Escape(ext.Substring(1)) + @"\b", RegexOptions.IgnoreCase))
             {
                 UperMsg = "不允许上传此类型的文件";
                 return string.Empty;
@@ -140,7 +141,7 @@ namespace ICore
             }
             //文件大小判断
             int fileLength = post1.ContentLength;
-            if (fileLength > 8000000)
+            if (fileLength > UpMaxSize)
             {
                 UperMsg = "文件过大";
                 return string.Empty;
@@ -312,12 +313,13 @@ namespace ICore
             {
                 return shtml = "您需要设置UPERKEY.";
             }
+            WebResponse pres = null;
             try
             {
                 WebRequest wr = WebRequest.Create(url);
                 //添加Header
                 wr.Headers.Add("uperkey", ConfigurationManager.AppSettings["UperKey"].ToString());
-                WebResponse pres = wr.GetResponse();
+                pres = wr.GetResponse();
                 Stream st = pres.GetResponseStream();
                 StreamReader sr = new StreamReader(st, Encoding.Default);
                 shtml = sr.ReadToEnd();
@@ -333,6 +335,13 @@ namespace ICore
             catch (Exception e)
             {
                 shtml = e.Message;
+            }
+            finally
+            {
+                if (pres != null)
+                {
+                    pres.Close();
+                }
             }
             return shtml;
         }
