@@ -121,11 +121,11 @@ namespace ICore
 
         private void GetPageNumber()
         {
-            int out1 = 0;
-            Int32.TryParse(HttpContext.Current.Request.QueryString["pn"], out out1);
-            if (out1 > 0)
+            int pn = 0;
+            Int32.TryParse(HttpContext.Current.Request.QueryString["pn"], out pn);
+            if (pn > 0)
             {
-                PageNumber = out1;
+                PageNumber = pn;
             }
             else
                 PageNumber = 1;
