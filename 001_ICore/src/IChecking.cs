@@ -53,7 +53,6 @@ namespace ICore
         public static bool IsDate(string s)
         {
             DateTime date;
-            date = new DateTime();
             if (DateTime.TryParse(s, out date))
             {
                 return true;

@@ -197,7 +197,7 @@ namespace ICore
                 }
                 else
                 {
-                    UperWebMsg = aa.ToString();
+                    UperWebMsg = aa;
                     return string.Empty;
                 }
 
@@ -311,14 +311,14 @@ namespace ICore
             string shtml = "";
             if (ConfigurationManager.AppSettings["UperKey"] == null)
             {
-                return shtml = "您需要设置UPERKEY.";
+                return "您需要设置UPERKEY.";
             }
             WebResponse pres = null;
             try
             {
                 WebRequest wr = WebRequest.Create(url);
                 //添加Header
-                wr.Headers.Add("uperkey", ConfigurationManager.AppSettings["UperKey"].ToString());
+                wr.Headers.Add("uperkey", ConfigurationManager.AppSettings["UperKey"]);
                 pres = wr.GetResponse();
                 Stream st = pres.GetResponseStream();
                 StreamReader sr = new StreamReader(st, Encoding.Default);

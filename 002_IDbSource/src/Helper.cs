@@ -75,7 +75,7 @@ namespace IDbSource
             }
             catch (Exception ex)
             {
-                Error = ex.Message.ToString();
+                Error = ex.Message;
                 IsDbOpen = false;
             }
 
@@ -136,7 +136,7 @@ namespace IDbSource
             }
             catch (Exception ex)
             {
-                Error = ex.Message.ToString();
+                Error = ex.Message;
                 i = -1;
             }
 
@@ -165,7 +165,7 @@ namespace IDbSource
             }
             catch (Exception ex)
             {
-                Error = ex.Message.ToString();
+                Error = ex.Message;
             }
 
             ConnClose();
@@ -192,7 +192,7 @@ namespace IDbSource
             }
             catch (Exception ex)
             {
-                Error = ex.Message.ToString();
+                Error = ex.Message;
             }
 
             return sdata;
@@ -219,7 +219,7 @@ namespace IDbSource
             }
             catch (Exception ex)
             {
-                Error = ex.Message.ToString();
+                Error = ex.Message;
             }
 
             ConnClose();
