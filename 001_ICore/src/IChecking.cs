@@ -438,16 +438,16 @@ namespace ICore
         {
             Regex reg = new Regex(@"(?<href>http[^( |　)]+)", RegexOptions.IgnoreCase);
             Regex reg1 = new Regex(@"(?<href>www.[^( |　)]+)", RegexOptions.IgnoreCase);
-            string aa;
+            string html;
             if (reg.IsMatch(str))
             {
-                aa = reg.Replace(str, "<a href=\"${href}\" target='_blank'>${href}</a>");
+                html = reg.Replace(str, "<a href=\"${href}\" target='_blank'>${href}</a>");
             }
             else
             {
-                aa = reg1.Replace(str, "<a href=\"http://${href}\" target='_blank'>${href}</a>");
+                html = reg1.Replace(str, "<a href=\"http://${href}\" target='_blank'>${href}</a>");
             }
-            return aa;
+            return html;
         }
 
         /// <summary>

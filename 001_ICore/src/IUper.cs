@@ -187,9 +187,9 @@ namespace ICore
                 //取得上传文件宽高
                 GetImgWidthHeight(savepath);
                 serverWeb = uperWeb + IChecking.Escape(serverWeb);
-                string aa = IChecking.StrToEmpty(GetWebHtml(IChecking.UnEscape(serverWeb)), 1);
+                string reply = IChecking.StrToEmpty(GetWebHtml(IChecking.UnEscape(serverWeb)), 1);
                 //上传文件成功
-                if (aa == "1")
+                if (reply == "1")
                 {
                     UperMsg = string.Empty;
                     System.IO.File.Delete(savepath);
@@ -197,7 +197,7 @@ namespace ICore
                 }
                 else
                 {
-                    UperWebMsg = aa;
+                    UperWebMsg = reply;
                     return string.Empty;
                 }
 
